@@ -1,0 +1,75 @@
+using System;
+using System.Data;
+using System.IO;
+using Core.DB.Enums;
+using Core.Security;
+using Core.Settings;
+
+namespace Core.DB.Models;
+
+[Obsolete("Implement from interface")]
+public record ScriptParamData(bool Unique = true) {
+
+	public string Gid { get; set; } = Guid.NewGuid().ToString();
+	public string ScriptString { get; set; } = null;
+	public string Script { get; set; } = null;
+	public object Parameters { get; set; } = null;
+	public ScriptType ScriptType { get; set; }
+	public byte[] Result { get; set; }
+	/// <summary>
+	/// -1 marks that no result has been set yet.
+	/// </summary>
+	public int Rows { get; set; } = -1;
+
+	public void SetResult(DataTable dt) {
+		ArgumentNullException.ThrowIfNull(dt, nameof(dt));
+
+		try {
+			Rows = dt.Rows.Count;
+			// Renaming the table to Gid must come before WriteXml, which uses the table name as
+			// the element name.
+			dt.TableName = Gid;
+
+			using var ms = new MemoryStream();
+			dt.WriteXml(ms, XmlWriteMode.WriteSchema);
+			Result = ms.ToArray();
+			ScriptType = ScriptType.DataResult;
+		}
+		catch (Exception ex) {
+			throw new InvalidOperationException("Erro ao serializar DataTable para Result.", ex);
+		}
+	}
+
+	public DataTable GetResult() {
+		if (Result == null) 
+			return null;
+
+		try {
+			using var ms = new MemoryStream(Result);
+			var dt = new DataTable();
+			// ReadXml reads back the schema written by SetResult; without it the table would not
+			// be rebuilt.
+			dt.ReadXml(ms);
+			return dt;
+		}
+		catch (Exception ex) {
+			throw new InvalidOperationException("Erro ao desserializar Result para DataTable.", ex);
+		}
+	}
+
+	public void AddParameters(Enums.DbType type, ScriptType scriptType, string script, object parameters) {
+		var fm = new QueryFormatter(type);
+		// The cast to dynamic picks the Format overload from the runtime type of parameters.
+		ScriptString = fm.Format(script, (dynamic)parameters);
+		ScriptString = fm.FixFunctions(ScriptString);
+
+		// With Unique, Gid becomes a hash of the formatted script, so identical scripts with
+		// identical values share an id; otherwise the random Guid stays.
+		if (Unique)
+			Gid = ScriptString.Md5();
+
+		Script = script;
+		ScriptType = scriptType;
+		Parameters = parameters;
+	}
+}

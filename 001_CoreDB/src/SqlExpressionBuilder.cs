@@ -1,0 +1,100 @@
+namespace Core.DB;
+
+using System;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Linq.Expressions;
+using System.Reflection;
+using Core.DB.Interfaces;
+using Core.Resources;
+
+public static class SqlExpressionBuilder {
+	/// <summary>
+	/// The WHERE text is built from literal values inlined into the SQL, not from parameters.
+	/// </summary>
+	public static string ToSelect<T>(this Expression<Func<T, bool>> expression) where T : ITableModel {
+		var table = Attributes.GetAttribute<System.ComponentModel.DataAnnotations.Schema.TableAttribute>(typeof(T)) ?? throw new NotImplementedException("Table attribute not implemented");
+
+		var visitor = new ExpressionToSqlVisitor();
+		var where = visitor.Translate(expression);
+
+		return $"SELECT * FROM {table.Name} WHERE {where}";
+	}
+
+	public static string ToUpdate<T>(this Expression<Func<T, bool>> expression) where T : ITableModel {
+		var table = Attributes.GetAttribute<System.ComponentModel.DataAnnotations.Schema.TableAttribute>(typeof(T)) ?? throw new NotImplementedException("Table attribute not implemented");
+
+		var visitor = new ExpressionToSqlVisitor();
+		var where = visitor.Translate(expression);
+
+		return $"SELECT * FROM {table.Name} WHERE {where}";
+	}
+
+	public static string ToDelete<T>(this Expression<Func<T, bool>> expression) where T : ITableModel {
+		var table = Attributes.GetAttribute<System.ComponentModel.DataAnnotations.Schema.TableAttribute>(typeof(T)) ?? throw new NotImplementedException("Table attribute not implemented");
+
+		var visitor = new ExpressionToSqlVisitor();
+		var where = visitor.Translate(expression);
+
+		return $"SELECT * FROM {table.Name} WHERE {where}";
+	}
+
+	private class ExpressionToSqlVisitor : ExpressionVisitor {
+		private string _where = "";
+
+		public string Translate(Expression expression) {
+			Visit(expression);
+			return _where;
+		}
+
+		protected override Expression VisitBinary(BinaryExpression node) {
+			// Every comparison is wrapped in parentheses, e.g. x => x.Age > 5 gives "(Age > 5)".
+			_where += "(";
+			Visit(node.Left);
+
+			// Only comparison operators map; && and || throw NotSupportedException.
+			_where += node.NodeType switch {
+				ExpressionType.Equal => " = ",
+				ExpressionType.NotEqual => " <> ",
+				ExpressionType.GreaterThan => " > ",
+				ExpressionType.LessThan => " < ",
+				ExpressionType.GreaterThanOrEqual => " >= ",
+				ExpressionType.LessThanOrEqual => " <= ",
+				_ => throw new NotSupportedException($"Operador {node.NodeType} não suportado.")
+			};
+
+			Visit(node.Right);
+			_where += ")";
+			return node;
+		}
+
+		protected override Expression VisitMember(MemberExpression node) {
+			// Only properties of the lambda parameter become column names; any other member access
+			// is evaluated now and inlined as a value.
+			if (node.Member.MemberType == MemberTypes.Property && node.Expression?.NodeType == ExpressionType.Parameter) {
+				var column = node.Member.GetCustomAttribute<ColumnAttribute>();
+				_where += column?.Name ?? node.Member.Name;
+				return node;
+			}
+
+			// Compiles and invokes the member access, so captured variables are read at
+			// translation time.
+			var value = Expression.Lambda(node).Compile().DynamicInvoke();
+			AppendValue(value);
+			return node;
+		}
+
+		protected override Expression VisitConstant(ConstantExpression node) {
+			AppendValue(node.Value);
+			return node;
+		}
+
+		private void AppendValue(object value) {
+			if (value == null)
+				_where += "NULL";
+			else if (value is string || value is DateTime)
+				_where += $"'{value.ToString().Replace("'", "''")}'";
+			else
+				_where += value.ToString();
+		}
+	}
+}

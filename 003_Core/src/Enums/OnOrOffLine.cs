@@ -1,0 +1,7 @@
+namespace Core.Enums;
+
+public enum OnOrOffLine
+{
+    OnLine = 1,
+    OffLine = 0
+}

@@ -1,0 +1,71 @@
+using System.Security.Cryptography;
+using System.Text;
+using Core.Serialize;
+
+namespace Core.Security;
+
+public static class Hash
+{
+    public static string Random(int size = -1)
+    {
+        var guid = $"{Guid.NewGuid()}+{DateTime.Now.Ticks}";
+        var utf8 = new UTF8Encoding();
+        var hash = SHA512.HashData(utf8.GetBytes(guid));
+        // Keeps only letters and digits of the Base64 text, so the result is shorter than the 88
+        // Base64 characters.
+        var value = string.Join("", Convert.ToBase64String(hash).Where(char.IsLetterOrDigit).ToArray());
+        // A size of -1 returns the whole filtered string.
+        if (size == -1) return value;
+        if (value?.Length > size) return value.Substring(0, size);
+        size -= value.Length;
+        var rnd = new Random(size);
+        return  $"{value}{rnd}";
+    }
+    
+    public static string Md5(FileInfo inputFile)
+    {
+        ArgumentNullException.ThrowIfNull(inputFile);
+        if (!inputFile.Exists)
+            throw new FileNotFoundException("The specified file does not exist.", inputFile.FullName);
+        
+        var content = File.ReadAllText(inputFile.FullName, Encoding.UTF8);
+        return Md5(content);
+    }
+
+    public static string Md5(string input)
+    {
+        // Null or empty input gives an empty string, not the hash of nothing.
+        if (string.IsNullOrEmpty(input)) return string.Empty;
+        // A string naming an existing file is hashed by its content rather than by the path text.
+        if (!File.Exists(input)) return ComputeMd5Hash(input);
+        var content = File.ReadAllText(input, Encoding.UTF8);
+        return ComputeMd5Hash(content);
+    }
+    
+    public static string Md5(params string[] inputs)
+    {
+        if (inputs.Length == 0) return string.Empty;
+        // Joining with newlines means {"a","b"} and {"a\nb"} hash the same.
+        var concatenatedInput = string.Join(Environment.NewLine, inputs);
+        return Md5(concatenatedInput);
+    }
+    
+    public static string Md5(params object[] inputs)
+    {
+        if (inputs is null || inputs.Length == 0) return Md5(string.Empty);
+        // Each item is serialised to JSON before joining with a pipe.
+        var concatenatedInput = string.Join('|', inputs.Select(t => Json.To(t)));
+        return Md5(concatenatedInput);
+    }
+
+    private static string ComputeMd5Hash(string text)
+    {
+        using var md5 = MD5.Create();
+        var data = Encoding.UTF8.GetBytes(text);
+        var hash = md5.ComputeHash(data);
+        var sb = new StringBuilder(hash.Length * 2);
+        // Lower-case hex, two characters per byte: 32 characters for MD5.
+        foreach (var t in hash) sb.Append(t.ToString("x2"));
+        return sb.ToString();
+    }
+}
