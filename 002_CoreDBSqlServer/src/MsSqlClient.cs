@@ -12,7 +12,7 @@ public class MsSqlClient : RecordSet
     public MsSqlClient(ILoginData login, SqlConnection? conn = null)
     {
         _conn = conn ?? new(login.GetStringConnection());
-        _queryFormatter = new QueryFormatter(ConnType.SqlServer);
+        _queryFormatter = new QueryFormatter(DbType.MsSql);
     }
     public override DbType DbType => DbType.MsSql;
     private string FixQuery(string query, object? parameters = null)

@@ -1,10 +1,8 @@
 using System.Data;
 using Core.Converters;
-using Core.Exceptions;
 using Core.Security;
 using Newtonsoft.Json.Linq;
 using Core.Interfaces;
-using Core.Services;
 
 namespace Core.DB.Extensions;
 

@@ -3,7 +3,6 @@ using System.Data;
 using System.IO;
 using Core.DB.Enums;
 using Core.Security;
-using Core.Settings;
 
 namespace Core.DB.Models;
 
@@ -33,7 +32,7 @@ public record ScriptParamData(bool Unique = true) {
 			using var ms = new MemoryStream();
 			dt.WriteXml(ms, XmlWriteMode.WriteSchema);
 			Result = ms.ToArray();
-			ScriptType = ScriptType.DataResult;
+			ScriptType = ScriptType.Result;
 		}
 		catch (Exception ex) {
 			throw new InvalidOperationException("Erro ao serializar DataTable para Result.", ex);
@@ -66,7 +65,7 @@ public record ScriptParamData(bool Unique = true) {
 		// With Unique, Gid becomes a hash of the formatted script, so identical scripts with
 		// identical values share an id; otherwise the random Guid stays.
 		if (Unique)
-			Gid = ScriptString.Md5();
+			Gid = Hash.Md5(ScriptString);
 
 		Script = script;
 		ScriptType = scriptType;
