@@ -6,6 +6,14 @@ using Core;
 using Core.DB;
 using Core.DB.Enums;
 using Core.DB.Extensions;
+using Core.DB.Interfaces;
+using Core.DB.Models;
+using Core.DB.SqlServer;
+using Core.DB.SqlServer.Models;
+using Core.Enums;
+using Core.Interfaces;
+using Core.Security;
+using ScriptType = Core.DB.Enums.ScriptType;
 using Newtonsoft.Json.Linq;
 
 namespace Tests;
@@ -15,6 +23,22 @@ public class Item
     [Column("U_PRICE")] public decimal Price { get; set; }
     public string Code { get; set; }
     public int? Qty { get; set; }
+}
+
+public interface IShopScripts : IScriptData
+{
+}
+
+public class ShopScripts(RecordSet rs) : IShopScripts
+{
+    public RecordSet RecordSet => rs;
+    public bool Persist => false;
+    public GatewayFlags ScriptFlags => GatewayFlags.Select;
+    public string Gid => "shop";
+    public string Script => "SELECT * FROM shop";
+    public object Parameters => null;
+    public int PageIndex => 0;
+    public int PageSize => 0;
 }
 
 public class CoreDBTests
@@ -64,6 +88,41 @@ public class CoreDBTests
         var json = JArray.Parse(Items().ToJson(new() { ["KEY"] = "Code", ["Price"] = "U_PRICE" },
             JObject.Parse("{\"properties\":{\"Price\":{\"type\":\"number\"}}}")));
         Assert.Equal(1.5m, (decimal)json[0]["Price"]!);
+    }
+
+#pragma warning disable CS0618
+    private class StoredScript : IScriptParam
+    {
+        public string Gid => "g1";
+        public ScriptType ScriptType => ScriptType.Query;
+        public string Script => "SELECT 1";
+        public object Parameters => null;
+    }
+
+    [Fact]
+    public void ScriptResultsReadBackTheirTable()
+    {
+        var result = ScriptParamHelper.SetResult(new StoredScript(), Items());
+        Assert.Equal(("g1", 2), (result.Gid, result.RowsCount));
+        Assert.Equal(new object[] { "A", "B" }, result.GetResult().Rows.Cast<DataRow>().Select(r => r["Code"]));
+
+        var data = new ScriptParamData();
+        data.AddParameters(Core.DB.Enums.DbType.MsSql, ScriptType.Insert, "SELECT * FROM t WHERE n = @N", new { N = "x" });
+        Assert.Equal("SELECT * FROM t WHERE n = 'x'", data.ScriptString);
+        Assert.Equal(Hash.Md5(data.ScriptString), data.Gid);
+        data.SetResult(Items());
+        Assert.Equal((ScriptType.Result, 2), (data.ScriptType, data.Rows));
+        Assert.Equal(typeof(double), data.GetResult().Columns["U_PRICE"]!.DataType);
+        Assert.Equal(1.5, data.GetResult().Rows[0]["U_PRICE"]);
+    }
+#pragma warning restore CS0618
+
+    [Fact]
+    public void GetScriptsCreatesTheCallersClass()
+    {
+        var rs = new MsSqlClient(new LoginData { Server = "localhost", Username = "u", Password = "p" });
+        var scripts = SqlScriptsHelper.GetScripts<IShopScripts>(rs);
+        Assert.Same(rs, Assert.IsType<ShopScripts>(scripts).RecordSet);
     }
 
     [Fact]

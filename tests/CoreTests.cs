@@ -102,6 +102,23 @@ public class CoreTests
     }
 
     [Fact]
+    public void RandomHasTheAskedLength()
+    {
+        var value = Hash.Random(200);
+        Assert.Equal(200, value.Length);
+        Assert.All(value, c => Assert.True(char.IsLetterOrDigit(c)));
+        Assert.NotEqual(value, Hash.Random(200));
+        Assert.Equal(10, Hash.Random(10).Length);
+    }
+
+    [Fact]
+    public void ResourceStringReadsTheCallersResource()
+    {
+        Assert.Equal("hello from the tests\n", Resource.GetResourceString("hello.txt"));
+        Assert.Throws<NullReferenceException>(() => Resource.GetResourceString("missing.txt"));
+    }
+
+    [Fact]
     public void JsonToFromSchemaAndValidation()
     {
         Assert.Equal("{\"Name\":null,\"Age\":3}", Json.To(new Person { Age = 3 }));

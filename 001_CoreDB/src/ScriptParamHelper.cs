@@ -14,7 +14,7 @@ namespace Core.DB {
             ArgumentNullException.ThrowIfNull(dt, nameof(dt));
 
             try {
-                var res = new Models.ScriptDataResult();
+                var res = new Models.ScriptDataResult { Gid = scriptParam.Gid };
 
                 res.RowsCount = dt.Rows.Count;
                 dt.TableName = scriptParam.Gid;

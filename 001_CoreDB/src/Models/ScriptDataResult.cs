@@ -1,3 +1,4 @@
+using Core.DB.Extensions;
 using Core.Interfaces;
 using System.Data;
 
@@ -23,17 +24,20 @@ internal class ScriptDataResult : IScriptDataResult
     public byte[] Result { get; set; }
 
     /// <summary>
-    /// Both conversion methods throw NotImplementedException on every call, so callers must not
-    /// rely on them.
+    /// Keeps the table, named after Gid, as XML with its schema.
     /// </summary>
     public void SetResult(DataTable dt)
     {
-        throw new NotImplementedException();
+        RowsCount = dt.Rows.Count;
+        dt.TableName = Gid;
+        Result = dt.ToBytes(false).Result;
     }
 
     public DataTable GetResult()
     {
-        throw new NotImplementedException();
+        var dt = new DataTable();
+        dt.FromBytes(Result, false).Wait();
+        return dt;
     }
 
     public int RowsCount { get; set; }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace Core.Resources;
 
@@ -15,9 +16,8 @@ public static class Resource
     /// </summary>
     public static Stream GetResourceStream(string resourceName, Assembly? assembly = null)
     {
-        // Frame 2 is chosen so that, when GetResourceString calls in, the assembly is the one
-        // holding its caller, not this library. A direct call to this method goes one frame
-        // further up the stack instead.
+        // Frame 2 is the caller of this method; GetResourceString names its own caller's
+        // assembly before calling in.
         assembly ??= GetCallingAssembly(2);
         if (assembly == null)
             throw new NullReferenceException("assembly is null");
@@ -27,9 +27,10 @@ public static class Resource
         var stream = assembly.GetManifestResourceStream(resourceName);
         return stream ?? throw new FileNotFoundException($"Resource '{resourceName}' not found.");
     }
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public static string GetResourceString(string resourceName, Assembly? assembly = null)
     {
-        using Stream? stream = GetResourceStream(resourceName, assembly);
+        using Stream? stream = GetResourceStream(resourceName, assembly ?? GetCallingAssembly(2));
         stream.Position = 0;
         using var reader = new StreamReader(stream);
         return reader.ReadToEnd();

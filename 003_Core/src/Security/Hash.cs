@@ -17,9 +17,8 @@ public static class Hash
         // A size of -1 returns the whole filtered string.
         if (size == -1) return value;
         if (value?.Length > size) return value.Substring(0, size);
-        size -= value.Length;
-        var rnd = new Random(size);
-        return  $"{value}{rnd}";
+        // A longer size takes the rest from further hashes.
+        return value + Random(size - value.Length);
     }
     
     public static string Md5(FileInfo inputFile)
