@@ -126,6 +126,13 @@ public class CoreDBTests
     }
 
     [Fact]
+    public void FixFunctionsMapsToEachDialect()
+    {
+        Assert.Equal("SELECT ISNULL(a,0), LEN(c) FROM t", new QueryFormatter(Core.DB.Enums.DbType.MsSql).FixFunctions("SELECT IFNULL(a,0), LENGTH(c) FROM t"));
+        Assert.Equal("SELECT IFNULL(a,0), LENGTH(c) FROM t", new QueryFormatter(Core.DB.Enums.DbType.Hana).FixFunctions("SELECT ISNULL(a,0), LEN(c) FROM t"));
+    }
+
+    [Fact]
     public void ConnTypeDatabaseType()
     {
         Assert.Equal(ConnType.MsSql, ConnType.AdoMssql.GetDatabaseType());

@@ -38,14 +38,14 @@ namespace Core.DB
             _dbType = dbType;
             _hanaMapping = new[]
             {
-                "ISNULL(",
-                "LEN("
+                "IFNULL(",
+                "LENGTH("
             };
 
             _mssqlMapping = new[]
             {
-                "IFNULL(",
-                "LENGTH("
+                "ISNULL(",
+                "LEN("
             };
         }
 
