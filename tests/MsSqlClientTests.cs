@@ -15,7 +15,13 @@ public class Product : IEntity
     [Key] public long Id { get; set; }
     public string Name { get; set; }
     [Column("U_PRICE")] public double Price { get; set; }
-    public long Stock { get; set; }
+    public long? Stock { get; set; }
+}
+
+[Table("Products")]
+public class Unkeyed : IEntity
+{
+    public string Name { get; set; }
 }
 
 /// <summary>
@@ -61,7 +67,7 @@ public class MsSqlClientTests(StandIn standIn) : IClassFixture<StandIn>
         using var client = await Products();
         Assert.Equal(new[] { "O'Brien tea", "Coffee", "Cocoa" }, client.Select<Product>().Select(p => p.Name));
         var coffee = Assert.Single(client.Select<Product>(p => p.Price > 5));
-        Assert.Equal((2L, "Coffee", 7.25, 0L), (coffee.Id, coffee.Name, coffee.Price, coffee.Stock));
+        Assert.Equal((2L, "Coffee", 7.25, (long?)null), (coffee.Id, coffee.Name, coffee.Price, coffee.Stock));
     }
 
     [Fact]
@@ -79,5 +85,43 @@ public class MsSqlClientTests(StandIn standIn) : IClassFixture<StandIn>
         Assert.Throws<SqlException>(() => client.GetDataTable("SELECT Missing FROM Products"));
         using var intruder = standIn.Client("wrong");
         Assert.Equal(18456, Assert.Throws<SqlException>(() => intruder.GetDataTable("SELECT 1")).Number);
+    }
+
+    [Fact]
+    public async Task ReadsHonourRowsNullsColumnsAndTop()
+    {
+        using var client = await Products();
+        Assert.True(client.Exists("SELECT * FROM Products WHERE Name = @Name", new { Name = "Cocoa" }));
+        Assert.False(client.Exists("SELECT * FROM Products WHERE Name = @Name", new { Name = "Milk" }));
+        Assert.Equal(new object[] { "Coffee", "Cocoa" }, client.GetRows("SELECT Name FROM Products WHERE Id > @Id", new { Id = 1 }).Select(r => r["Name"]));
+        Assert.Equal(10L, client.GetValue<long?>("SELECT Stock FROM Products WHERE Id = 1"));
+        Assert.Null(client.GetValue<long?>("SELECT Stock FROM Products WHERE Id = 2"));
+        var rows = client.GetRows<Product>("SELECT * FROM Products ORDER BY Id").ToList();
+        Assert.Equal((7.25, (long?)null, (long?)3), (rows[1].Price, rows[1].Stock, rows[2].Stock));
+        Assert.Equal(2, client.Select<Product>(null, 2).Count());
+        Assert.Single(client.Select<Product>(p => p.Price < 5, 1));
+    }
+
+    [Fact]
+    public async Task UpdatesAndDeletesReachTheRightRows()
+    {
+        using var client = await Products();
+        client.Update(new Product { Id = 9, Name = "Hot cocoa", Price = 4.5, Stock = 1 }, p => p.Name == "Cocoa");
+        client.Update(new Product { Id = 1, Name = "Green tea", Price = 3, Stock = null });
+        Assert.Equal(new[] { "Green tea/3//", "Coffee/7.25//", "Hot cocoa/4.5/1/" },
+            client.GetRows<Product>("SELECT * FROM Products ORDER BY Id").Select(p => $"{p.Name}/{p.Price}/{p.Stock}/"));
+
+        client.Delete<Product>(p => p.Price > 7);
+        client.Delete(new Product { Id = 1 });
+        Assert.Equal("Hot cocoa", client.GetValue<string>("SELECT Name FROM Products"));
+        Assert.Equal(1, client.Count("SELECT COUNT(*) FROM Products"));
+    }
+
+    [Fact]
+    public void ModelsWithoutKeyAreRefused()
+    {
+        using var client = standIn.Client();
+        Assert.Throws<NotImplementedException>(() => client.Update(new Unkeyed { Name = "x" }));
+        Assert.Throws<NotImplementedException>(() => client.Delete(new Unkeyed { Name = "x" }));
     }
 }

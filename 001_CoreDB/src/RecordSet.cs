@@ -44,9 +44,7 @@ public abstract class RecordSet : IRecordSet {
 		if (value == DBNull.Value)
 			return default;
 
-		// Convert.ChangeType cannot target Nullable<T>, so asking for int? with a non-null value
-		// throws.
-		return (T)Convert.ChangeType(value, typeof(T));
+		return (T)Extensions.DataRowExtensions.ConvertTo(value, typeof(T));
 	}
 	
 	public int Count(string query, object parameters = null) {
@@ -89,16 +87,16 @@ public abstract class RecordSet : IRecordSet {
 		foreach (DataRow row in dt.Rows) {
 			T obj = new T();
 			foreach (var prop in props) {
-				// Columns are matched by property name only; Column attributes are ignored here,
-				// unlike Select.
-				if (!dt.Columns.Contains(prop.Name))
+				// Columns are matched by their Column name, as in Select.
+				var columnName = Extensions.DataRowExtensions.GetColumnName(prop);
+				if (!dt.Columns.Contains(columnName))
 					continue;
 
-				object value = row[prop.Name];
+				object value = row[columnName];
 				if (value == DBNull.Value)
 					continue;
 
-				prop.SetValue(obj, Convert.ChangeType(value, prop.PropertyType));
+				prop.SetValue(obj, Extensions.DataRowExtensions.ConvertTo(value, prop.PropertyType));
 			}
 			result.Add(obj);
 		}
@@ -107,11 +105,11 @@ public abstract class RecordSet : IRecordSet {
 	}
 
 	public IEnumerable<DataRow> GetRows(string query, object parameters = null) {
-		throw new NotImplementedException();
+		return GetDataTable(query, parameters).Rows.Cast<DataRow>();
 	}
 
 	public bool Exists(string query, object parameters = null) {
-		throw new NotImplementedException();
+		return GetRow(query, parameters) != null;
 	}
 
 	public bool Exists(IScriptData queryScriptParam)
@@ -124,30 +122,33 @@ public abstract class RecordSet : IRecordSet {
 	public Task<int> Execute(IScriptData queryScriptParam)
 		=> Execute(queryScriptParam.Script, queryScriptParam.Parameters);
 
+	/// <summary>
+	/// The model's values go as parameters; with no predicate, the row is found by its [Key] columns.
+	/// </summary>
 	public void Update<T>(T model, Expression<Func<T, bool>> predicate = null) where T : IEntity, new() {
-		throw new NotImplementedException();
+		Execute(predicate.ToUpdate(), model).GetAwaiter().GetResult();
 	}
 
 	public void Delete<T>(Expression<Func<T, bool>> predicate) where T : IEntity, new() {
-		throw new NotImplementedException();
+		Execute(predicate.ToDelete()).GetAwaiter().GetResult();
 	}
 
 	public void Delete<T>(T model) where T : IEntity, new() {
-		throw new NotImplementedException();
+		Execute(SqlExpressionBuilder.ToDelete<T>(null), model).GetAwaiter().GetResult();
 	}
 
 	public IEnumerable<T> Select<T>(Expression<Func<T, bool>> predicate = null, int top = 0) where T : ITableModel, new() {
 		var table = Attributes.GetAttribute<System.ComponentModel.DataAnnotations.Schema.TableAttribute>(typeof(T)) ?? throw new NotImplementedException("Table attribute not implemented");
 
 		// The predicate path takes its table name from ToSelect, which does not bracket it; only
-		// the unfiltered query is bracketed. The top argument is not applied.
+		// the unfiltered query is bracketed. A top above 0 keeps at most that many rows.
 		var sql = predicate?.ToSelect() ?? $"SELECT * FROM [{table.Name}]";
 
 		DataTable dt = GetDataTable(sql);
 
 		var props = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance);
 
-		foreach (DataRow row in dt.Rows) {
+		foreach (DataRow row in dt.Rows.Cast<DataRow>().Take(top > 0 ? top : dt.Rows.Count)) {
 			var obj = new T();
 			foreach (var prop in props) {
 				var colAttr = prop.GetCustomAttribute<System.ComponentModel.DataAnnotations.Schema.ColumnAttribute>();
@@ -161,7 +162,7 @@ public abstract class RecordSet : IRecordSet {
 				if (value == DBNull.Value)
 					continue;
 
-				var safeValue = Convert.ChangeType(value, prop.PropertyType);
+				var safeValue = Extensions.DataRowExtensions.ConvertTo(value, prop.PropertyType);
 				prop.SetValue(obj, safeValue);
 			}
 

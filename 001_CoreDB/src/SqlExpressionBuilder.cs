@@ -1,6 +1,7 @@
 namespace Core.DB;
 
 using System;
+using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq.Expressions;
 using System.Reflection;
@@ -20,22 +21,39 @@ public static class SqlExpressionBuilder {
 		return $"SELECT * FROM {table.Name} WHERE {where}";
 	}
 
+	/// <summary>
+	/// Sets every column but the [Key] ones to the parameter named after its property.
+	/// </summary>
 	public static string ToUpdate<T>(this Expression<Func<T, bool>> expression) where T : ITableModel {
 		var table = Attributes.GetAttribute<System.ComponentModel.DataAnnotations.Schema.TableAttribute>(typeof(T)) ?? throw new NotImplementedException("Table attribute not implemented");
 
-		var visitor = new ExpressionToSqlVisitor();
-		var where = visitor.Translate(expression);
+		var set = string.Join(", ", Columns<T>(false));
 
-		return $"SELECT * FROM {table.Name} WHERE {where}";
+		return $"UPDATE {table.Name} SET {set} WHERE {Where(expression)}";
 	}
 
 	public static string ToDelete<T>(this Expression<Func<T, bool>> expression) where T : ITableModel {
 		var table = Attributes.GetAttribute<System.ComponentModel.DataAnnotations.Schema.TableAttribute>(typeof(T)) ?? throw new NotImplementedException("Table attribute not implemented");
 
-		var visitor = new ExpressionToSqlVisitor();
-		var where = visitor.Translate(expression);
+		return $"DELETE FROM {table.Name} WHERE {Where(expression)}";
+	}
 
-		return $"SELECT * FROM {table.Name} WHERE {where}";
+	/// <summary>
+	/// With no expression, the [Key] columns must equal the parameters named after their properties.
+	/// </summary>
+	private static string Where<T>(Expression<Func<T, bool>> expression) {
+		if (expression != null)
+			return new ExpressionToSqlVisitor().Translate(expression);
+
+		var keys = Columns<T>(true);
+		return keys.Length > 0 ? string.Join(" AND ", keys) : throw new NotImplementedException("Key attribute not implemented");
+	}
+
+	private static string[] Columns<T>(bool key) {
+		return typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
+			.Where(p => p.IsDefined(typeof(KeyAttribute)) == key)
+			.Select(p => $"{p.GetCustomAttribute<ColumnAttribute>()?.Name ?? p.Name} = @{p.Name}")
+			.ToArray();
 	}
 
 	private class ExpressionToSqlVisitor : ExpressionVisitor {

@@ -31,14 +31,14 @@ public static class DataRowExtensions
         return obj;
     }
 
-    private static string GetColumnName(PropertyInfo prop)
+    internal static string GetColumnName(PropertyInfo prop)
     {
         var attr = prop.GetCustomAttribute<ColumnAttribute>();
         // A Column attribute name takes precedence over the property name.
         return attr?.Name ?? prop.Name;
     }
 
-    private static object? ConvertTo(object? value, Type targetType)
+    internal static object? ConvertTo(object? value, Type targetType)
     {
         if (value == null || value == DBNull.Value) return null;
 
