@@ -73,6 +73,10 @@ public sealed class TdsServer : IDisposable
             Answer(tls, db, batch);
     }
 
+    /// <summary>
+    /// LOGIN7: user name and password stand at the offsets that the fixed part gives; the password's
+    /// bytes are XORed with 0xA5 and their nibbles swapped. Answers LOGINACK, or ERROR 18456.
+    /// </summary>
     private bool Login(Stream s, byte[] login)
     {
         int at = U16(login, 44), length = 2 * U16(login, 46);
@@ -83,9 +87,10 @@ public sealed class TdsServer : IDisposable
         }
         string Field(int offset) => Encoding.Unicode.GetString(login, U16(login, offset), 2 * U16(login, offset + 2));
         var user = Field(40);
+        var accepted = user == _user && Field(44) == _password;
 
         var w = new BinaryWriter(new MemoryStream());
-        if (user == _user && Field(44) == _password)
+        if (accepted)
         {
             Token(w, 0xAD, t =>
             {
@@ -102,9 +107,13 @@ public sealed class TdsServer : IDisposable
             Done(w, 0x02, 0, 0);
         }
         WriteMessage(s, 0x04, ((MemoryStream)w.BaseStream).ToArray());
-        return user == _user && Field(44) == _password;
+        return accepted;
     }
 
+    /// <summary>
+    /// SQLBatch: each result set as COLMETADATA (types chosen from the values), ROWs and DONE, then a
+    /// DONE with the rows affected; a SQLite error as ERROR and DONE with the error bit.
+    /// </summary>
     private static void Answer(Stream s, SqliteConnection db, byte[] batch)
     {
         // ALL_HEADERS comes first; its first DWORD is its own length.
@@ -152,6 +161,7 @@ public sealed class TdsServer : IDisposable
         w.Write((ushort)types.Length);
         for (var i = 0; i < types.Length; i++)
         {
+            // UserType, then the flags (nullable), the TYPE_INFO and the name.
             w.Write(0u);
             w.Write((ushort)1);
             if (types[i] == typeof(long))
