@@ -15,15 +15,8 @@ namespace Core.DB {
 
             try {
                 var res = new Models.ScriptDataResult { Gid = scriptParam.Gid };
-
-                res.RowsCount = dt.Rows.Count;
-                dt.TableName = scriptParam.Gid;
-
-                using var ms = new MemoryStream();
                 // The schema is written with the data so a reader can rebuild column types.
-                dt.WriteXml(ms, XmlWriteMode.WriteSchema);
-                res.Result = ms.ToArray();
-
+                res.SetResult(dt);
                 return res;
             } catch (Exception ex) {
                 throw new InvalidOperationException("Erro ao serializar DataTable para Result.", ex);

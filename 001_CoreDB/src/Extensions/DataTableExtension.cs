@@ -138,6 +138,22 @@ public static class DataTableExtension
         return zip ? await Compress.GZip(ret, false) : ret;
     }
 
+    /// <summary>
+    /// Names the table and keeps it as XML with its schema, as a script's Result.
+    /// </summary>
+    internal static byte[] ToResult(this DataTable dt, string name)
+    {
+        dt.TableName = name;
+        return dt.ToBytes(false).Result;
+    }
+
+    internal static DataTable FromResult(byte[] result)
+    {
+        var dt = new DataTable();
+        dt.FromBytes(result, false).Wait();
+        return dt;
+    }
+
     public static async Task FromBytes(this System.Data.DataTable @this, byte[] data, bool zip = true)
     {
         // zip must match the value used in ToBytes. Otherwise the decompression or the XML read

@@ -35,17 +35,8 @@ namespace Core.DB.Models
         /// <summary>
         /// Keeps the table, named after Gid, as XML with its schema.
         /// </summary>
-        public void SetResult(DataTable dt)
-        {
-            dt.TableName = Gid;
-            Result = dt.ToBytes(false).Result;
-        }
+        public void SetResult(DataTable dt) => Result = dt.ToResult(Gid);
 
-        public DataTable GetResult()
-        {
-            var dt = new DataTable();
-            dt.FromBytes(Result, false).Wait();
-            return dt;
-        }
+        public DataTable GetResult() => DataTableExtension.FromResult(Result);
     }
 }

@@ -29,16 +29,10 @@ internal class ScriptDataResult : IScriptDataResult
     public void SetResult(DataTable dt)
     {
         RowsCount = dt.Rows.Count;
-        dt.TableName = Gid;
-        Result = dt.ToBytes(false).Result;
+        Result = dt.ToResult(Gid);
     }
 
-    public DataTable GetResult()
-    {
-        var dt = new DataTable();
-        dt.FromBytes(Result, false).Wait();
-        return dt;
-    }
+    public DataTable GetResult() => DataTableExtension.FromResult(Result);
 
     public int RowsCount { get; set; }
 
