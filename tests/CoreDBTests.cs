@@ -152,5 +152,6 @@ public class CoreDBTests
         Assert.Equal(expected, fm.Format(sql, JObject.Parse("{\"Name\":\"O'Neil\",\"Ids\":[1,2]}")));
         Assert.Equal(expected, fm.Format(sql, JsonDocument.Parse("{\"Name\":\"O'Neil\",\"Ids\":[1,2]}").RootElement));
         Assert.Equal("SELECT COUNT(*) FROM t WHERE x = 1", fm.FormatCount("SELECT a, b FROM t WHERE x = @X", new { X = 1 }));
+        Assert.Equal("SELECT COUNT(*) from t", fm.FormatCount("select a from t", null));
     }
 }

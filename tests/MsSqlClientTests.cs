@@ -1,5 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Globalization;
 using Core.DB.Interfaces;
 using Core.DB.Models;
 using Core.DB.SqlServer;
@@ -64,10 +65,14 @@ public class MsSqlClientTests(StandIn standIn) : IClassFixture<StandIn>
     [Fact]
     public async Task SelectMapsRowsToTheModel()
     {
+        // A comma-decimal culture leaves the numbers in the SQL as they are.
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         using var client = await Products();
         Assert.Equal(new[] { "O'Brien tea", "Coffee", "Cocoa" }, client.Select<Product>().Select(p => p.Name));
-        var coffee = Assert.Single(client.Select<Product>(p => p.Price > 5));
+        var coffee = Assert.Single(client.Select<Product>(p => p.Price > 4.5));
         Assert.Equal((2L, "Coffee", 7.25, (long?)null), (coffee.Id, coffee.Name, coffee.Price, coffee.Stock));
+        Assert.Equal("Coffee", Assert.Single(client.Select<Product>(p => p.Stock == null)).Name);
+        Assert.Equal(2, client.Select<Product>(p => p.Stock != null).Count());
     }
 
     [Fact]
@@ -96,6 +101,7 @@ public class MsSqlClientTests(StandIn standIn) : IClassFixture<StandIn>
         Assert.Equal(new object[] { "Coffee", "Cocoa" }, client.GetRows("SELECT Name FROM Products WHERE Id > @Id", new { Id = 1 }).Select(r => r["Name"]));
         Assert.Equal(10L, client.GetValue<long?>("SELECT Stock FROM Products WHERE Id = 1"));
         Assert.Null(client.GetValue<long?>("SELECT Stock FROM Products WHERE Id = 2"));
+        Assert.Equal(3L, client.Dictionary<long, long?>("SELECT Id, Stock FROM Products")[3]);
         var rows = client.GetRows<Product>("SELECT * FROM Products ORDER BY Id").ToList();
         Assert.Equal((7.25, (long?)null, (long?)3), (rows[1].Price, rows[1].Stock, rows[2].Stock));
         Assert.Equal(2, client.Select<Product>(null, 2).Count());

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
@@ -71,7 +72,7 @@ namespace Core.DB
             if (string.IsNullOrWhiteSpace(sqlQuery))
                 return string.Empty;
 
-            sqlQuery = "SELECT COUNT(*) " + sqlQuery[sqlQuery.IndexOf("FROM", StringComparison.Ordinal)..];
+            sqlQuery = "SELECT COUNT(*) " + sqlQuery[FindKeywordPosition(sqlQuery, "FROM")..];
             return (parameters == null ? Format(sqlQuery) : Format(sqlQuery, parameters));
         }
 
@@ -253,7 +254,9 @@ namespace Core.DB
         {
             var info = new ColumnInfo();
 
-            var asPosition = FindKeywordPosition(columnExpression, "AS");
+            // The last AS names the column; an earlier one belongs to the expression, as in CAST(x AS int).
+            var asMatch = Regex.Match(columnExpression, @"\bAS\b", RegexOptions.IgnoreCase | RegexOptions.RightToLeft);
+            var asPosition = asMatch.Success ? asMatch.Index : -1;
             if (asPosition > 0)
             {
                 var expression = columnExpression[..asPosition].Trim();
@@ -514,11 +517,11 @@ namespace Core.DB
             {
                 null => "NULL",
                 string str => $"'{str.Replace("'", "''")}'",
-                DateTime dt => $"'{dt:yyyy-MM-dd HH:mm:ss}'",
-                DateOnly d => $"'{d:yyyy-MM-dd}'",
+                DateTime dt => $"'{dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}'",
+                DateOnly d => $"'{d.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}'",
                 bool b => b ? "1" : "0",
                 char c => c == '\'' ? "''''" : $"'{c}'",
-                _ => value.ToString()!
+                _ => Convert.ToString(value, CultureInfo.InvariantCulture)!
             };
         }
 

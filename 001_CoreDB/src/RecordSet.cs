@@ -68,8 +68,8 @@ public abstract class RecordSet : IRecordSet {
 			if (keyObj == DBNull.Value || valueObj == DBNull.Value)
 				continue;
 
-			TKey key = (TKey)Convert.ChangeType(keyObj, typeof(TKey));
-			TValue value = (TValue)Convert.ChangeType(valueObj, typeof(TValue));
+			TKey key = (TKey)Extensions.DataRowExtensions.ConvertTo(keyObj, typeof(TKey));
+			TValue value = (TValue)Extensions.DataRowExtensions.ConvertTo(valueObj, typeof(TValue));
 			
 			// The indexer overwrites, so a duplicate key keeps the last row's value.
 			result[key] = value;

@@ -45,7 +45,7 @@ namespace Core.DB
             var value = dt.Rows[0][0];
             // NULL and "no rows" both return default(T). For GetValue<int>, both a NULL and an
             // empty result give 0, so callers cannot tell them apart.
-            return value == DBNull.Value ? default : (T)Convert.ChangeType(value, typeof(T));
+            return value == DBNull.Value ? default : (T)Extensions.DataRowExtensions.ConvertTo(value, typeof(T));
         }
 
         /// <summary>
@@ -74,8 +74,8 @@ namespace Core.DB
                 // A row whose key or value is NULL is skipped entirely.
                 if (keyValue != DBNull.Value && valueValue != DBNull.Value)
                 {
-                    TKey key = (TKey)Convert.ChangeType(keyValue, typeof(TKey));
-                    TValue value = (TValue)Convert.ChangeType(valueValue, typeof(TValue));
+                    TKey key = (TKey)Extensions.DataRowExtensions.ConvertTo(keyValue, typeof(TKey));
+                    TValue value = (TValue)Extensions.DataRowExtensions.ConvertTo(valueValue, typeof(TValue));
                     // The indexer is used instead of Add, so a duplicate key does not throw. The
                     // last row with that key wins, e.g. rows (1,'a'),(1,'b') give {1:'b'}.
                     dict[key] = value;
@@ -113,7 +113,7 @@ namespace Core.DB
 
                     // Convert.ChangeType throws when a column value cannot convert to the property
                     // type, which aborts the whole call.
-                    prop.SetValue(item, Convert.ChangeType(value, prop.PropertyType));
+                    prop.SetValue(item, Extensions.DataRowExtensions.ConvertTo(value, prop.PropertyType));
                 }
 
                 list.Add(item);
@@ -172,7 +172,7 @@ namespace Core.DB
             var dt = GetDataTable(query);
             var props = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance);
 
-            foreach (DataRow row in dt.Rows)
+            foreach (DataRow row in dt.Rows.Cast<DataRow>().Take(top > 0 ? top : dt.Rows.Count))
             {
                 T instance = new T();
 
@@ -189,7 +189,7 @@ namespace Core.DB
                         // A NULL column leaves the property at whatever value new T() gave it.
                         if (value != DBNull.Value)
                         {
-                            var converted = Convert.ChangeType(value, prop.PropertyType);
+                            var converted = Extensions.DataRowExtensions.ConvertTo(value, prop.PropertyType);
                             prop.SetValue(instance, converted);
                         }
                     }

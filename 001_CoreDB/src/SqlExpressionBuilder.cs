@@ -3,6 +3,7 @@ namespace Core.DB;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Globalization;
 using System.Linq.Expressions;
 using System.Reflection;
 using Core.DB.Interfaces;
@@ -68,6 +69,7 @@ public static class SqlExpressionBuilder {
 			// Every comparison is wrapped in parentheses, e.g. x => x.Age > 5 gives "(Age > 5)".
 			_where += "(";
 			Visit(node.Left);
+			var operatorAt = _where.Length;
 
 			// Only comparison operators map; && and || throw NotSupportedException.
 			_where += node.NodeType switch {
@@ -81,6 +83,9 @@ public static class SqlExpressionBuilder {
 			};
 
 			Visit(node.Right);
+			// SQL matches NULL only through IS [NOT] NULL.
+			if (_where[operatorAt..] is " = NULL" or " <> NULL")
+				_where = _where[..operatorAt] + (node.NodeType == ExpressionType.Equal ? " IS NULL" : " IS NOT NULL");
 			_where += ")";
 			return node;
 		}
@@ -109,10 +114,14 @@ public static class SqlExpressionBuilder {
 		private void AppendValue(object value) {
 			if (value == null)
 				_where += "NULL";
-			else if (value is string || value is DateTime)
+			else if (value is string)
 				_where += $"'{value.ToString().Replace("'", "''")}'";
+			else if (value is DateTime dt)
+				_where += $"'{dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}'";
+			else if (value is bool b)
+				_where += b ? "1" : "0";
 			else
-				_where += value.ToString();
+				_where += Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
 	}
 }
