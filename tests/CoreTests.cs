@@ -97,6 +97,8 @@ public class CoreTests
         File.WriteAllText(file, "abc");
         Assert.Equal(Hash.Md5("abc"), Hash.Md5(file));
         Assert.Equal(Hash.Md5("abc"), Hash.Md5(new FileInfo(file)));
+        File.WriteAllBytes(file, [0xff, 0xfe, 0x80]);
+        Assert.Equal(("45a6eeda47eb0845d0095f2f0576e2f7", "45a6eeda47eb0845d0095f2f0576e2f7"), (Hash.Md5(new FileInfo(file)), Hash.Md5(file)));
         Assert.Equal(Hash.Md5("a" + Environment.NewLine + "b"), Hash.Md5("a", "b"));
         Assert.Equal(Hash.Md5("1|\"x\""), Hash.Md5(1, "x"));
     }
@@ -148,6 +150,8 @@ public class CoreTests
              "Lines":{"type":"array","items":{"properties":{"Qty":{"type":"integer"}}}}}}
             """);
         var result = JArray.Parse(Csv.ToJson(csv, map, schema));
+        // The text goes through a temporary file, which is gone afterwards.
+        Assert.DoesNotContain(Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp"), f => File.ReadAllText(f) == csv);
 
         Assert.Equal(2, result.Count);
         var ann = result[0];
@@ -157,7 +161,7 @@ public class CoreTests
         Assert.Equal("Rome", ann["Address"]!["City"]);
         Assert.Equal(new[] { "A", "B" }, ann["Lines"]!.Select(l => (string)l["Item"]!));
         Assert.Equal(new[] { 2, 3 }, ann["Lines"]!.Select(l => (int)l["Qty"]!));
-        Assert.Equal(new[] { "x" }, ann["Tags"]!.Select(t => (string)t!));
+        Assert.Equal(new[] { "x", "y" }, ann["Tags"]!.Select(t => (string)t!));
         Assert.Equal(JTokenType.Null, result[1]["Age"]!.Type);
     }
 

@@ -17,9 +17,9 @@ public static class JsonConvert
     /// <summary>
     /// Groups rows by the column that map["KEY"] names and builds one object per key. map sends
     /// each output property to a CSV column, and any missing column throws KeyNotFoundException.
-    /// Plain and typed-collection properties are read only from the group's first row (i == 0).
-    /// Dotted paths and "x.[].y" array fields are read from every row, so later rows overwrite
-    /// dotted values, while each row adds its own array entry.
+    /// Plain properties are read only from the group's first row (i == 0). Dotted paths, typed
+    /// collections and "x.[].y" array fields are read from every row, so later rows overwrite
+    /// dotted values, while each row adds its own collection value and array entry.
     /// </summary>
     public static string DictionaryListToJson(List<Dictionary<string, string>> csvRows, Dictionary<string, string> map, JObject schema)
     {
@@ -55,7 +55,7 @@ public static class JsonConvert
                         object typedValue = ConvertValueBySchema(schema, pName, csvValue);
                         SetNestedProperty(obj, pName, typedValue);
                     }
-                    else if (i == 0 && IsTypedArrayProperty(pName, out string propertyName, out string type))
+                    else if (IsTypedArrayProperty(pName, out string propertyName, out string type))
                     {
                         object typedValue = ConvertValueBySchema(schema, propertyName, csvValue);
                         AddTypedCollection(obj, propertyName, type, typedValue);

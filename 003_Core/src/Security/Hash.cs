@@ -27,8 +27,9 @@ public static class Hash
         if (!inputFile.Exists)
             throw new FileNotFoundException("The specified file does not exist.", inputFile.FullName);
         
-        var content = File.ReadAllText(inputFile.FullName, Encoding.UTF8);
-        return Md5(content);
+        // The file's own bytes are hashed, so binary content hashes as it is.
+        var content = File.ReadAllBytes(inputFile.FullName);
+        return Convert.ToHexStringLower(MD5.HashData(content));
     }
 
     public static string Md5(string input)
@@ -37,8 +38,7 @@ public static class Hash
         if (string.IsNullOrEmpty(input)) return string.Empty;
         // A string naming an existing file is hashed by its content rather than by the path text.
         if (!File.Exists(input)) return ComputeMd5Hash(input);
-        var content = File.ReadAllText(input, Encoding.UTF8);
-        return ComputeMd5Hash(content);
+        return Md5(new FileInfo(input));
     }
     
     public static string Md5(params string[] inputs)

@@ -12,7 +12,14 @@ public class Csv
             // Writes the text to a temporary file so the file-based overload can do the parsing.
             var tmpNames = Path.GetTempFileName();
             File.WriteAllText(tmpNames, csv);
-            return ToJson(new FileInfo(tmpNames), map, schema);
+            try
+            {
+                return ToJson(new FileInfo(tmpNames), map, schema);
+            }
+            finally
+            {
+                File.Delete(tmpNames);
+            }
         }
         catch(Exception e)
         {
