@@ -508,7 +508,7 @@ namespace Core.DB
             };
         }
 
-        private static string FormatParameterValue(object? value)
+        internal static string FormatParameterValue(object? value)
         {
             if (value is IEnumerable collection && value is not string)
                 return string.Join(", ", collection.Cast<object>().Select(v => FormatParameterValue(v)).ToList());

@@ -3,7 +3,6 @@ namespace Core.DB;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using System.Globalization;
 using System.Linq.Expressions;
 using System.Reflection;
 using Core.DB.Interfaces;
@@ -53,7 +52,7 @@ public static class SqlExpressionBuilder {
 	private static string[] Columns<T>(bool key) {
 		return typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
 			.Where(p => p.IsDefined(typeof(KeyAttribute)) == key)
-			.Select(p => $"{p.GetCustomAttribute<ColumnAttribute>()?.Name ?? p.Name} = @{p.Name}")
+			.Select(p => $"{Extensions.DataRowExtensions.GetColumnName(p)} = @{p.Name}")
 			.ToArray();
 	}
 
@@ -111,17 +110,9 @@ public static class SqlExpressionBuilder {
 			return node;
 		}
 
+		// Values are written as the query parameters are, so both read the same on every culture.
 		private void AppendValue(object value) {
-			if (value == null)
-				_where += "NULL";
-			else if (value is string)
-				_where += $"'{value.ToString().Replace("'", "''")}'";
-			else if (value is DateTime dt)
-				_where += $"'{dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}'";
-			else if (value is bool b)
-				_where += b ? "1" : "0";
-			else
-				_where += Convert.ToString(value, CultureInfo.InvariantCulture);
+			_where += QueryFormatter.FormatParameterValue(value);
 		}
 	}
 }

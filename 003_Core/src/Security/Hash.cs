@@ -29,7 +29,7 @@ public static class Hash
         
         // The file's own bytes are hashed, so binary content hashes as it is.
         var content = File.ReadAllBytes(inputFile.FullName);
-        return Convert.ToHexStringLower(MD5.HashData(content));
+        return ComputeMd5Hash(content);
     }
 
     public static string Md5(string input)
@@ -57,10 +57,11 @@ public static class Hash
         return Md5(concatenatedInput);
     }
 
-    private static string ComputeMd5Hash(string text)
+    private static string ComputeMd5Hash(string text) => ComputeMd5Hash(Encoding.UTF8.GetBytes(text));
+
+    private static string ComputeMd5Hash(byte[] data)
     {
         using var md5 = MD5.Create();
-        var data = Encoding.UTF8.GetBytes(text);
         var hash = md5.ComputeHash(data);
         var sb = new StringBuilder(hash.Length * 2);
         // Lower-case hex, two characters per byte: 32 characters for MD5.
