@@ -23,13 +23,13 @@ namespace Core.DB
         private string Replace(string query, params int[] indexes)
         {
             var sqlText = query;
-            foreach (var by in indexes)
+            foreach (var index in indexes)
             {
                 if (_dbType.HasFlag(DbType.Hana))
-                    sqlText = sqlText.Replace(_mssqlMapping[by], _hanaMapping[by]);
+                    sqlText = sqlText.Replace(_mssqlMapping[index], _hanaMapping[index]);
 
                 if (_dbType.HasFlag(DbType.MsSql))
-                    sqlText = sqlText.Replace(_hanaMapping[by], _mssqlMapping[by]);
+                    sqlText = sqlText.Replace(_hanaMapping[index], _mssqlMapping[index]);
             }
             return sqlText;
         }
@@ -437,7 +437,7 @@ namespace Core.DB
                                    throw new NullReferenceException(),
                 Dictionary<string, object> dictionary => dictionary,
                 JsonElement ele => (Dictionary<string, object>)ele.ConvertJsonElement(),
-                _ => ReplaceParametersDictionary(parameters)
+                _ => ToParameterDictionary(parameters)
             };
 
             foreach (var item in paramDictionary)
@@ -449,7 +449,7 @@ namespace Core.DB
             return ReplaceParameters(sqlQuery, paramDictionary);
         }
 
-        private Dictionary<string, object> ReplaceParametersDictionary(object parameters)
+        private Dictionary<string, object> ToParameterDictionary(object parameters)
         {
             var paramDictionary = new Dictionary<string, object>();
             var properties = parameters.GetType().GetProperties();
@@ -460,8 +460,6 @@ namespace Core.DB
 
         private string ReplaceParameters(string sqlQuery, Dictionary<string, object> parameters)
         {
-            var queryWithNoTabs = sqlQuery;
-
             var index = 0;
             foreach (var param in parameters)
             {
@@ -469,22 +467,22 @@ namespace Core.DB
                 var inlineValue = FormatInlineValue(param.Value);
                 var escapedKey = Regex.Escape(param.Key);
 
-                queryWithNoTabs = Regex.Replace(queryWithNoTabs,
+                sqlQuery = Regex.Replace(sqlQuery,
                     $"@{{{escapedKey}}}",
                     _ => inlineValue,
                     RegexOptions.IgnoreCase);
 
-                queryWithNoTabs = Regex.Replace(queryWithNoTabs,
+                sqlQuery = Regex.Replace(sqlQuery,
                     $"@{escapedKey}\\b",
                     _ => paramValue,
                     RegexOptions.IgnoreCase);
 
-                queryWithNoTabs = Regex.Replace(queryWithNoTabs,
+                sqlQuery = Regex.Replace(sqlQuery,
                     $"'\\[%{index}\\]'",
                     _ => paramValue,
                     RegexOptions.IgnoreCase);
 
-                queryWithNoTabs = Regex.Replace(queryWithNoTabs,
+                sqlQuery = Regex.Replace(sqlQuery,
                     $"\\[%{index}\\]",
                     _ => paramValue,
                     RegexOptions.IgnoreCase);
@@ -492,7 +490,7 @@ namespace Core.DB
                 index++;
             }
 
-            return queryWithNoTabs;
+            return sqlQuery;
         }
 
         private static string FormatInlineValue(object? value)

@@ -43,8 +43,8 @@ public static class JsonConvert
 
                 foreach (var pName in map.Keys.Where(k => k != "KEY"))
                 {
-                    string value = map[pName];
-                    string csvValue = row[value];
+                    string column = map[pName];
+                    string csvValue = row[column];
                     // Array fields are checked first; their names also contain '.' and must not
                     // fall through to SetNestedProperty.
                     if (TryHandleArrayProperty(obj, pName, csvValue, i, schema))

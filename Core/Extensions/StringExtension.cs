@@ -20,7 +20,7 @@ public static partial class StringExtension
         // member.
         return Enum.TryParse(value, true, out T result) ? result : defaultValue;
     }
-    public static string ToLabel(this string str) => MyRegex().Replace(str, "$1 $2").Trim();
+    public static string ToLabel(this string str) => CamelCaseBoundary().Replace(str, "$1 $2").Trim();
 
     /// <summary>
     /// Removes every non-digit, so "(11) 98-7" becomes 11987. Returns 0 when no digits remain or
@@ -57,5 +57,5 @@ public static partial class StringExtension
     }
 
     [GeneratedRegex("([a-z])([A-Z])")]
-    private static partial Regex MyRegex();
+    private static partial Regex CamelCaseBoundary();
 }

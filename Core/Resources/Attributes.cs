@@ -85,9 +85,9 @@ public static class Attributes
 
         if (Attribute.IsDefined(@object, typeof(T)))
         {
-            var customAttrib2 = Attribute.GetCustomAttributes(@object, typeof(T));
+            var typeAttributes = Attribute.GetCustomAttributes(@object, typeof(T));
 
-            foreach (var attribute in customAttrib2)
+            foreach (var attribute in typeAttributes)
             {
                 if (attribute is T attributeTarget)
                     attributes.Add(attributeTarget);

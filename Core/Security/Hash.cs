@@ -8,9 +8,9 @@ public static class Hash
 {
     public static string Random(int size = -1)
     {
-        var guid = $"{Guid.NewGuid()}+{DateTime.Now.Ticks}";
+        var seed = $"{Guid.NewGuid()}+{DateTime.Now.Ticks}";
         var utf8 = new UTF8Encoding();
-        var hash = SHA512.HashData(utf8.GetBytes(guid));
+        var hash = SHA512.HashData(utf8.GetBytes(seed));
         // Keeps only letters and digits of the Base64 text, so the result is shorter than the 88
         // Base64 characters.
         var value = string.Join("", Convert.ToBase64String(hash).Where(char.IsLetterOrDigit).ToArray());

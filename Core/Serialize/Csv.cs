@@ -10,15 +10,15 @@ public class Csv
         try
         {
             // Writes the text to a temporary file so the file-based overload can do the parsing.
-            var tmpNames = Path.GetTempFileName();
-            File.WriteAllText(tmpNames, csv);
+            var tempFile = Path.GetTempFileName();
+            File.WriteAllText(tempFile, csv);
             try
             {
-                return ToJson(new FileInfo(tmpNames), map, schema);
+                return ToJson(new FileInfo(tempFile), map, schema);
             }
             finally
             {
-                File.Delete(tmpNames);
+                File.Delete(tempFile);
             }
         }
         catch(Exception e)

@@ -36,8 +36,8 @@ public class Json
         // The stream must hold Base64 text, not raw JSON; it is decoded and then read as UTF-8
         // JSON.
         var byteArray = Convert.FromBase64String(reader.ReadToEnd());
-        var file = System.Text.Encoding.UTF8.GetString(byteArray);
-        return From<T>(file);
+        var json = Encoding.UTF8.GetString(byteArray);
+        return From<T>(json);
     }
 
     public static T? From<T>(string path, string file)

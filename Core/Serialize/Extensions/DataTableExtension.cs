@@ -10,7 +10,7 @@ namespace Core.Serialize.Extensions
     {
         public static List<Dictionary<string, string>> ToDictionaryList(this System.Data.DataTable dataTable)
         {
-            var jsnt = new List<Dictionary<string, string>>();
+            var records = new List<Dictionary<string, string>>();
             var dataRows = dataTable.Rows;
             foreach (System.Data.DataRow row in dataRows)
             {
@@ -24,9 +24,9 @@ namespace Core.Serialize.Extensions
                     record[column.ColumnName] = row[column]?.ToString() ?? string.Empty;
 
                 }
-                jsnt.Add(record);
+                records.Add(record);
             }
-            return jsnt;
+            return records;
         }
         /// <summary>
         /// JSON output uses the string form of every cell, so the map and schema receive text
