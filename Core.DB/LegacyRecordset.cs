@@ -189,8 +189,7 @@ namespace Core.DB
                         // A NULL column leaves the property at whatever value new T() gave it.
                         if (value != DBNull.Value)
                         {
-                            var converted = Extensions.DataRowExtensions.ConvertTo(value, prop.PropertyType);
-                            prop.SetValue(instance, converted);
+                            prop.SetValue(instance, Extensions.DataRowExtensions.ConvertTo(value, prop.PropertyType));
                         }
                     }
                 }

@@ -509,7 +509,7 @@ namespace Core.DB
         internal static string FormatParameterValue(object? value)
         {
             if (value is IEnumerable collection && value is not string)
-                return string.Join(", ", collection.Cast<object>().Select(v => FormatParameterValue(v)).ToList());
+                return string.Join(", ", collection.Cast<object>().Select(v => FormatParameterValue(v)));
 
             return value switch
             {

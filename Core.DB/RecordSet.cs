@@ -162,8 +162,7 @@ public abstract class RecordSet : IRecordSet {
 				if (value == DBNull.Value)
 					continue;
 
-				var safeValue = Extensions.DataRowExtensions.ConvertTo(value, prop.PropertyType);
-				prop.SetValue(obj, safeValue);
+				prop.SetValue(obj, Extensions.DataRowExtensions.ConvertTo(value, prop.PropertyType));
 			}
 
 			// Iterator: the query runs on first enumeration, not when Select is called.

@@ -13,7 +13,7 @@ public static class SqlExpressionBuilder {
 	/// The WHERE text is built from literal values inlined into the SQL, not from parameters.
 	/// </summary>
 	public static string ToSelect<T>(this Expression<Func<T, bool>> expression) where T : ITableModel {
-		var table = Attributes.GetAttribute<System.ComponentModel.DataAnnotations.Schema.TableAttribute>(typeof(T)) ?? throw new NotImplementedException("Table attribute not implemented");
+		var table = Attributes.GetAttribute<TableAttribute>(typeof(T)) ?? throw new NotImplementedException("Table attribute not implemented");
 
 		var visitor = new ExpressionToSqlVisitor();
 		var where = visitor.Translate(expression);
@@ -25,7 +25,7 @@ public static class SqlExpressionBuilder {
 	/// Sets every column but the [Key] ones to the parameter named after its property.
 	/// </summary>
 	public static string ToUpdate<T>(this Expression<Func<T, bool>> expression) where T : ITableModel {
-		var table = Attributes.GetAttribute<System.ComponentModel.DataAnnotations.Schema.TableAttribute>(typeof(T)) ?? throw new NotImplementedException("Table attribute not implemented");
+		var table = Attributes.GetAttribute<TableAttribute>(typeof(T)) ?? throw new NotImplementedException("Table attribute not implemented");
 
 		var set = string.Join(", ", Columns<T>(false));
 
@@ -33,7 +33,7 @@ public static class SqlExpressionBuilder {
 	}
 
 	public static string ToDelete<T>(this Expression<Func<T, bool>> expression) where T : ITableModel {
-		var table = Attributes.GetAttribute<System.ComponentModel.DataAnnotations.Schema.TableAttribute>(typeof(T)) ?? throw new NotImplementedException("Table attribute not implemented");
+		var table = Attributes.GetAttribute<TableAttribute>(typeof(T)) ?? throw new NotImplementedException("Table attribute not implemented");
 
 		return $"DELETE FROM {table.Name} WHERE {Where(expression)}";
 	}

@@ -10,9 +10,8 @@ public static class SqlScriptsHelper {
         var interfaceType = typeof(TScriptData);
         
         // Tenta encontrar uma classe que implemente a interface e tenha um construtor apropriado
-        var implementationType = typeof(TScriptData).Assembly.GetTypes()
+        var implementationType = interfaceType.Assembly.GetTypes()
             .FirstOrDefault(t => interfaceType.IsAssignableFrom(t) &&
-                                 t != null &&
                                  !t.IsInterface &&
                                  !t.IsAbstract &&
                                  t.GetConstructor(new Type[] { typeof(RecordSet) }) != null);

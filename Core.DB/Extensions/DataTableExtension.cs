@@ -124,11 +124,10 @@ public static class DataTableExtension
     public static string ToJson(this DataTable dataTable, Dictionary<string, string> map,
         JObject? schema)
     {
-        var json = JsonConvert.DictionaryListToJson(ToDictionaryList(dataTable), map, schema);
-        return json;
+        return JsonConvert.DictionaryListToJson(ToDictionaryList(dataTable), map, schema);
     }
 
-    public static async Task<byte[]> ToBytes(this System.Data.DataTable @this, bool zip = true)
+    public static async Task<byte[]> ToBytes(this DataTable @this, bool zip = true)
     {
         await using var ms = new MemoryStream();
         // The schema is written with the data so that ReadXml in FromBytes can restore the column
@@ -154,7 +153,7 @@ public static class DataTableExtension
         return dt;
     }
 
-    public static async Task FromBytes(this System.Data.DataTable @this, byte[] data, bool zip = true)
+    public static async Task FromBytes(this DataTable @this, byte[] data, bool zip = true)
     {
         // zip must match the value used in ToBytes. Otherwise the decompression or the XML read
         // fails.

@@ -68,9 +68,7 @@ public static class JsonConvert
                 }
             }
         }
-        var obj2 = jObjectDictionary.Values.ToList();
-        string json = Json.To(obj2, false, false);
-        return json;
+        return Json.To(jObjectDictionary.Values.ToList(), false, false);
     }
     // --- MÉTODOS AUXILIARES ---
 
@@ -290,7 +288,7 @@ public static class JsonConvert
         if (itemsSchema != null && !string.IsNullOrEmpty(left))
         {
             // O campo left pode estar dentro das properties de items
-            JObject? leftSchema = (itemsSchema["properties"]?[left]) as JObject;
+            JObject? leftSchema = itemsSchema["properties"]?[left] as JObject;
             typedValue = leftSchema != null ? ConvertValuePrimitiveBySchema(leftSchema, value) : value;
         }
         else

@@ -52,8 +52,7 @@ public static partial class StringExtension
             return input;
 
         // startIndex must not exceed the length, or slicing throws.
-        var textAux = input[startIndex..];
-        return Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(textAux.ToLower()).Replace(" ", " ");
+        return Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(input[startIndex..].ToLower());
     }
 
     [GeneratedRegex("([a-z])([A-Z])")]

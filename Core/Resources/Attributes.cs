@@ -19,9 +19,7 @@ public static class Attributes
         {
             if (attribute is T attributeTarget)
             {
-                {
-                    return attributeTarget;
-                }
+                return attributeTarget;
             }
         }
 
@@ -41,9 +39,7 @@ public static class Attributes
         {
             if (attribute is T attributeTarget)
             {
-                {
-                    return attributeTarget;
-                }
+                return attributeTarget;
             }
         }
 
@@ -120,9 +116,7 @@ public static class Attributes
         {
             if (attribute is T attributeTarget)
             {
-                {
-                    return attributeTarget;
-                }
+                return attributeTarget;
             }
         }
 

@@ -9,14 +9,13 @@ public static class Hash
     public static string Random(int size = -1)
     {
         var seed = $"{Guid.NewGuid()}+{DateTime.Now.Ticks}";
-        var utf8 = new UTF8Encoding();
-        var hash = SHA512.HashData(utf8.GetBytes(seed));
+        var hash = SHA512.HashData(Encoding.UTF8.GetBytes(seed));
         // Keeps only letters and digits of the Base64 text, so the result is shorter than the 88
         // Base64 characters.
         var value = string.Join("", Convert.ToBase64String(hash).Where(char.IsLetterOrDigit).ToArray());
         // A size of -1 returns the whole filtered string.
         if (size == -1) return value;
-        if (value?.Length > size) return value.Substring(0, size);
+        if (value.Length > size) return value.Substring(0, size);
         // A longer size takes the rest from further hashes.
         return value + Random(size - value.Length);
     }

@@ -22,8 +22,7 @@ public static class SerializerExtension
         jsonObj.Remove("ValidationHash");
 
         var result = new T();
-        var type = typeof(T);
-        var properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
+        var properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance);
 
         foreach (var property in properties)
         {
@@ -39,7 +38,7 @@ public static class SerializerExtension
             if(jValue == null) continue;
             // Hidden values are decrypted only when they arrive as strings; any other token is
             // read as-is.
-            if (securityAttr.Hide && jValue.Type == Newtonsoft.Json.Linq.JTokenType.String)
+            if (securityAttr.Hide && jValue.Type == JTokenType.String)
             {
                 var encryptedString = jValue.Value<string>()!;
                 var decrypted = s.Encryption.DecryptString(encryptedString);

@@ -11,8 +11,7 @@ namespace Core.Serialize.Extensions
         public static List<Dictionary<string, string>> ToDictionaryList(this System.Data.DataTable dataTable)
         {
             var records = new List<Dictionary<string, string>>();
-            var dataRows = dataTable.Rows;
-            foreach (System.Data.DataRow row in dataRows)
+            foreach (System.Data.DataRow row in dataTable.Rows)
             {
 
                 var record = new Dictionary<string, string>();
