@@ -143,13 +143,13 @@ public static class DataTableExtension
     internal static byte[] ToResult(this DataTable dt, string name)
     {
         dt.TableName = name;
-        return dt.ToBytes(false).Result;
+        return dt.ToBytes(false).GetAwaiter().GetResult();
     }
 
     internal static DataTable FromResult(byte[] result)
     {
         var dt = new DataTable();
-        dt.FromBytes(result, false).Wait();
+        dt.FromBytes(result, false).GetAwaiter().GetResult();
         return dt;
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using Core.DB.Enums;
+using Core.DB.Extensions;
 using Core.Security;
 
 namespace Core.DB.Models;
@@ -25,13 +26,8 @@ public record ScriptParamData(bool Unique = true) {
 
 		try {
 			Rows = dt.Rows.Count;
-			// Renaming the table to Gid must come before WriteXml, which uses the table name as
-			// the element name.
-			dt.TableName = Gid;
-
-			using var ms = new MemoryStream();
-			dt.WriteXml(ms, XmlWriteMode.WriteSchema);
-			Result = ms.ToArray();
+			// The table is named after Gid, as the XML root, and kept with its schema.
+			Result = dt.ToResult(Gid);
 			ScriptType = ScriptType.Result;
 		}
 		catch (Exception ex) {
@@ -44,12 +40,8 @@ public record ScriptParamData(bool Unique = true) {
 			return null;
 
 		try {
-			using var ms = new MemoryStream(Result);
-			var dt = new DataTable();
-			// ReadXml reads back the schema written by SetResult; without it the table would not
-			// be rebuilt.
-			dt.ReadXml(ms);
-			return dt;
+			// The schema written by SetResult rebuilds the column types.
+			return DataTableExtension.FromResult(Result);
 		}
 		catch (Exception ex) {
 			throw new InvalidOperationException("Erro ao desserializar Result para DataTable.", ex);
